@@ -17,7 +17,7 @@ public class PlayerModel
     public int Interest;
     public int ReturnTime;
     public int Round;
-    public List<ProjectData> ProjectData = new List<ProjectData>();
+    public List<ProjectData> ProjectData;
 
     public bool 步入财富;
     public bool 百万富翁;

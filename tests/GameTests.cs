@@ -176,10 +176,10 @@ public class GameTests
     public void HeldProjectsTakeAtMostOneEventAndAnEventSkipsTheNormalMove()
     {
         Controller.StartGame();
-        ProjectProperty Property(ProjectData p, float[] chance) => new ProjectProperty
-            { Name = p.Name, MaxValue = p.MaxValue, Chance = chance, Amplitude = new[] { 7f, 7f } };
         var projects = Player.ProjectData;
-        projects.ForEach(p => (p.Value, p.Holding, p.ProjectProperty) = (5000, 20, Property(p, new[] { 10f, 0f })));
+        // Each held project always rises by 7% in a normal move.
+        projects.ForEach(p => (p.Value, p.Holding, p.ProjectProperty) = (5000, 20, new ProjectProperty
+            { Name = p.Name, MaxValue = p.MaxValue, Chance = new[] { 10f, 0f }, Amplitude = new[] { 7f, 7f } }));
         projects[0].ProjectProperty.SpecialChance = 1;
         projects[0].ProjectProperty.DividendChance = 1;
         projects[1].ProjectProperty.DividendChance = 1;
