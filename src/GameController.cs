@@ -1,4 +1,3 @@
-using Fs.Extension;
 using Fs.Framework.UI;
 using UnityEngine;
 

@@ -8,7 +8,6 @@ using Fs.Message;
 using Fs.Utilities;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Random = UnityEngine.Random;
 
 /// <summary>

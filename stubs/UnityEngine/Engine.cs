@@ -112,11 +112,3 @@ namespace UnityEngine
     {
     }
 }
-
-namespace UnityEngine.UI
-{
-    // Scripts write `using UnityEngine.UI;`; nothing of it is used here.
-    internal static class Placeholder
-    {
-    }
-}
