@@ -786,7 +786,6 @@ public class GameManager : USingleton<GameManager>
     public void Trade(TradeType type)
     {
         // The trade acts on the project whose name the UI last stored under ProjectName.
-        var projectValue = IntentManager.GetInt("ProjectValue");
         var projectName = IntentManager.GetString("ProjectName");
         var projectData = _playerModel.GetProject(projectName);
 
