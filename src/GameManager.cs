@@ -79,25 +79,24 @@ public class GameManager : USingleton<GameManager>
 
     private void InitProjects()
     {
-        foreach (var g in _projectConfig.ProjectProperties)
+        foreach (var property in _projectConfig.ProjectProperties)
         {
-            // Each project starts at a random value inside its configured InitialValue range,
-            // truncated to int.
-            var v = (int) Random.Range(g.InitialValue[0], g.InitialValue[1]);
             var data = new ProjectData
             {
-                Name = g.Name,
+                Name = property.Name,
                 Status = StatusType.Remain,
                 Holding = 0,
                 CanSell = true,
                 CanBuy = true,
-                MaxValue = g.MaxValue,
-                Value = v,
-                ProjectProperty = g
+                MaxValue = property.MaxValue,
+                // Each project starts at a random value inside its configured InitialValue range,
+                // truncated to int.
+                Value = (int) Random.Range(property.InitialValue[0], property.InitialValue[1]),
+                ProjectProperty = property
             };
             _playerModel.ProjectData.Add(data);
             // Published so the project views receive their starting data.
-            this.Publish(g.Name, data);
+            this.Publish(property.Name, data);
         }
     }
 
