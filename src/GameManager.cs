@@ -16,7 +16,7 @@ using Random = UnityEngine.Random;
 /// </summary>
 public class GameManager : USingleton<GameManager>
 {
-    #region Propties
+    #region Properties
 
     /// <summary>
     /// Static so GetPlayerMoney and GetPlayer can read it. It is null until InitPlayer runs and is
