@@ -654,7 +654,7 @@ public class GameManager : USingleton<GameManager>
 
         _playerModel.ProjectData.ForEach(p =>
         {
-            bool bigRiseChance = false, bigFallChance = false, specialEvent = false;
+            bool bigRise = false, bigFall = false, specialEvent = false;
             // Events apply only to held projects, and at most one branch runs, in order: special,
             // dividend, big rise, big fall. A project with a dividend chance is never tested for a
             // big rise or fall, even in rounds that pay no dividend.
@@ -707,8 +707,8 @@ public class GameManager : USingleton<GameManager>
                 }
                 else if (p.ProjectProperty.BigRiseChance > 0)
                 {
-                    bigRiseChance = Random.Range(0f, 1f) <= p.ProjectProperty.BigRiseChance;
-                    if (bigRiseChance)
+                    bigRise = Random.Range(0f, 1f) <= p.ProjectProperty.BigRiseChance;
+                    if (bigRise)
                     {
                         p.Status = StatusType.Rise;
                         Debug.Log($"项目{p.Name}价值大涨 | 价值 {p.Value * _projectConfig.GameEvent.BigRiseEvent.Ratio} | 极限价值 {p.ProjectProperty.MaxValue}");
@@ -718,8 +718,8 @@ public class GameManager : USingleton<GameManager>
                 }
                 else if (p.ProjectProperty.BigFallChance > 0)
                 {
-                    bigFallChance = Random.Range(0f, 1f) <= p.ProjectProperty.BigFallChance;
-                    if (bigFallChance)
+                    bigFall = Random.Range(0f, 1f) <= p.ProjectProperty.BigFallChance;
+                    if (bigFall)
                     {
                         p.Status = StatusType.Fall;
                         Debug.Log($"项目{p.Name}价值大跌20% | 价值 {p.Value * _projectConfig.GameEvent.BigFallEvent.Ratio} | 极限价值 {p.ProjectProperty.MaxValue}");
@@ -738,7 +738,7 @@ public class GameManager : USingleton<GameManager>
             p.CanBuy = true;
             // A project that just had a special event or a big move skips the normal move. A
             // dividend does not skip it.
-            if (bigFallChance || bigRiseChance || specialEvent) return;
+            if (bigFall || bigRise || specialEvent) return;
             var chance = Random.Range(1, 101);
             // Chance entries count in tenths and are cast before multiplying. For example, 4 gives
             // a 40 percent rise, while 4.5 also gives 40. Fall takes whatever lies above rise plus
