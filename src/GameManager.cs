@@ -25,7 +25,7 @@ public class GameManager : USingleton<GameManager>
     private static PlayerModel _playerModel;
     private ProjectConfig _projectConfig;
 
-    public Queue<string> NotifyStack = new Queue<string>();
+    public Queue<string> NotifyQueue = new Queue<string>();
     public FsView NotifyDialog;
     public FsView PaymentDialog;
     public FsView DebitDialog;
@@ -155,9 +155,9 @@ public class GameManager : USingleton<GameManager>
     /// </summary>
     public void CheckEvent()
     {
-        if (NotifyStack.Count > 0)
+        if (NotifyQueue.Count > 0)
         {
-            var str = NotifyStack.Dequeue();
+            var str = NotifyQueue.Dequeue();
             if (str.StartsWith("S"))
             {
                 str = str.Remove(0, 1);
@@ -552,12 +552,12 @@ public class GameManager : USingleton<GameManager>
                 _playerModel.羡慕不来 = true;
                 _playerModel.当前羡慕不来 = true;
                 _playerModel.AchieveCredit += 10;
-                NotifyStack.Enqueue("S" + _projectConfig.GameEvent.羡慕不来);
+                NotifyQueue.Enqueue("S" + _projectConfig.GameEvent.羡慕不来);
             }
             else if (!_playerModel.当前羡慕不来)
             {
                 _playerModel.当前羡慕不来 = true;
-                NotifyStack.Enqueue("S" + _projectConfig.GameEvent.羡慕不来);
+                NotifyQueue.Enqueue("S" + _projectConfig.GameEvent.羡慕不来);
             }
         }
 
@@ -568,12 +568,12 @@ public class GameManager : USingleton<GameManager>
                 _playerModel.第一型号 = true;
                 _playerModel.当前第一型号 = true;
                 _playerModel.AchieveCredit += 10;
-                NotifyStack.Enqueue(_projectConfig.GameEvent.第一型号);
+                NotifyQueue.Enqueue(_projectConfig.GameEvent.第一型号);
             }
             else if (!_playerModel.当前第一型号)
             {
                 _playerModel.当前第一型号 = true;
-                NotifyStack.Enqueue(_projectConfig.GameEvent.第一型号);
+                NotifyQueue.Enqueue(_projectConfig.GameEvent.第一型号);
             }
         }
 
@@ -584,12 +584,12 @@ public class GameManager : USingleton<GameManager>
                 _playerModel.宅男之敌 = true;
                 _playerModel.当前宅男之敌 = true;
                 _playerModel.AchieveCredit += 10;
-                NotifyStack.Enqueue("S" + _projectConfig.GameEvent.宅男之敌);
+                NotifyQueue.Enqueue("S" + _projectConfig.GameEvent.宅男之敌);
             }
             else if (!_playerModel.当前宅男之敌)
             {
                 _playerModel.当前宅男之敌 = true;
-                NotifyStack.Enqueue("S" + _projectConfig.GameEvent.宅男之敌);
+                NotifyQueue.Enqueue("S" + _projectConfig.GameEvent.宅男之敌);
             }
         }
 
@@ -600,12 +600,12 @@ public class GameManager : USingleton<GameManager>
                 _playerModel.最强机师 = true;
                 _playerModel.当前最强机师 = true;
                 _playerModel.AchieveCredit += 10;
-                NotifyStack.Enqueue(_projectConfig.GameEvent.最强机师);
+                NotifyQueue.Enqueue(_projectConfig.GameEvent.最强机师);
             }
             else if (!_playerModel.当前最强机师)
             {
                 _playerModel.当前最强机师 = true;
-                NotifyStack.Enqueue(_projectConfig.GameEvent.最强机师);
+                NotifyQueue.Enqueue(_projectConfig.GameEvent.最强机师);
             }
         }
     }
@@ -630,11 +630,11 @@ public class GameManager : USingleton<GameManager>
                 if (_playerModel.Money >= _playerModel.Loan + _playerModel.Interest)
                 {
                     PayDebit();
-                    NotifyStack.Enqueue("上一次信用贷款的归还期限已\n到，为了保持群友之间的信任\n你急忙还清了贷款！");
+                    NotifyQueue.Enqueue("上一次信用贷款的归还期限已\n到，为了保持群友之间的信任\n你急忙还清了贷款！");
                 }
                 else
                 {
-                    NotifyStack.Clear();
+                    NotifyQueue.Clear();
                     GameOverDialog.SetVisibility(true);
                     return;
                 }
@@ -642,7 +642,7 @@ public class GameManager : USingleton<GameManager>
             else if (_playerModel.ReturnTime == 1)
             {
                 // Warns one round before the deadline.
-                NotifyStack.Enqueue("请及时还清贷款！ 否则后果十分严重！");
+                NotifyQueue.Enqueue("请及时还清贷款！ 否则后果十分严重！");
             }
         }
 
@@ -670,25 +670,25 @@ public class GameManager : USingleton<GameManager>
                     switch (p.Name)
                     {
                         case "短视频自媒体":
-                            NotifyStack.Enqueue(p.Name + "\n" + _projectConfig.GameEvent.TikTokEvent.Content);
+                            NotifyQueue.Enqueue(p.Name + "\n" + _projectConfig.GameEvent.TikTokEvent.Content);
                             // The event ratio scales the current value, and the cast truncates the
                             // gain.
                             p.Value += (int) (p.Value * _projectConfig.GameEvent.TikTokEvent.Ratio);
                             break;
                         case "网红制造":
-                            NotifyStack.Enqueue(p.Name + "\n" + _projectConfig.GameEvent.RedPeopleEvent.Content);
+                            NotifyQueue.Enqueue(p.Name + "\n" + _projectConfig.GameEvent.RedPeopleEvent.Content);
                             p.Value += (int) (p.Value * _projectConfig.GameEvent.RedPeopleEvent.Ratio);
                             break;
                         case "虚拟主播":
-                            NotifyStack.Enqueue(p.Name + "\n" + _projectConfig.GameEvent.VirtualStreamer.Content);
+                            NotifyQueue.Enqueue(p.Name + "\n" + _projectConfig.GameEvent.VirtualStreamer.Content);
                             p.Value += (int) (p.Value * _projectConfig.GameEvent.VirtualStreamer.Ratio);
                             break;
                         case "假面骑装":
-                            NotifyStack.Enqueue(p.Name + "\n" + _projectConfig.GameEvent.MaskKnight.Content);
+                            NotifyQueue.Enqueue(p.Name + "\n" + _projectConfig.GameEvent.MaskKnight.Content);
                             p.Value += (int) (p.Value * _projectConfig.GameEvent.MaskKnight.Ratio);
                             break;
                         case "地球防卫":
-                            NotifyStack.Enqueue(p.Name + "\n" + _projectConfig.GameEvent.EarthDefend.Content);
+                            NotifyQueue.Enqueue(p.Name + "\n" + _projectConfig.GameEvent.EarthDefend.Content);
                             p.Value += (int) (p.Value * _projectConfig.GameEvent.EarthDefend.Ratio);
                             break;
                     }
@@ -701,7 +701,7 @@ public class GameManager : USingleton<GameManager>
                         // The dividend is Value times Holding over 100. For example, value 3000
                         // with 20 shares pays 600.
                         _playerModel.Money += p.Value * p.Holding / 100;
-                        NotifyStack.Enqueue(
+                        NotifyQueue.Enqueue(
                             p.Name + "\n" + _projectConfig.GameEvent.ProfitEvent.Content + $"\n持有资金+{p.Value * p.Holding / 100}");
                     }
                 }
@@ -713,7 +713,7 @@ public class GameManager : USingleton<GameManager>
                         p.Status = StatusType.Rise;
                         Debug.Log($"项目{p.Name}价值大涨 | 价值 {p.Value * _projectConfig.GameEvent.BigRiseEvent.Ratio} | 极限价值 {p.ProjectProperty.MaxValue}");
                         p.Value += (int) (p.Value * _projectConfig.GameEvent.BigRiseEvent.Ratio);
-                        NotifyStack.Enqueue(p.Name + "\n" + _projectConfig.GameEvent.BigRiseEvent.Content);
+                        NotifyQueue.Enqueue(p.Name + "\n" + _projectConfig.GameEvent.BigRiseEvent.Content);
                     }
                 }
                 else if (p.ProjectProperty.BigFallChance > 0)
@@ -725,7 +725,7 @@ public class GameManager : USingleton<GameManager>
                         Debug.Log($"项目{p.Name}价值大跌20% | 价值 {p.Value * _projectConfig.GameEvent.BigFallEvent.Ratio} | 极限价值 {p.ProjectProperty.MaxValue}");
                         // The ratio is added, so a fall needs a negative BigFallEvent ratio.
                         p.Value += (int) (p.Value * _projectConfig.GameEvent.BigFallEvent.Ratio);
-                        NotifyStack.Enqueue(p.Name + "\n" + _projectConfig.GameEvent.BigFallEvent.Content);
+                        NotifyQueue.Enqueue(p.Name + "\n" + _projectConfig.GameEvent.BigFallEvent.Content);
                     }
                 }
 

@@ -26,7 +26,7 @@ public class GameTests
         MessageAggregator<string>.Instance.ClearSubscribes();
         MessageAggregator<int>.Instance.ClearSubscribes();
         MessageAggregator<ProjectData>.Instance.ClearSubscribes();
-        Manager.NotifyStack.Clear();
+        Manager.NotifyQueue.Clear();
         Manager.HideMail = false;
         Manager.MessageIndex = 0;
         Random.InitState(1);
@@ -194,14 +194,14 @@ public class GameTests
         Assert.Equal(StatusType.Fall, projects[2].Status);
         // Sleep shows the first of the three notices at once.
         Assert.Equal(projects[0].Name + "\n" + Config.GameEvent.TikTokEvent.Content, IntentManager.GetString("Notification"));
-        Assert.Equal(2, Manager.NotifyStack.Count);
+        Assert.Equal(2, Manager.NotifyQueue.Count);
     }
 
     [Fact]
     public void CheckEventShowsTheNoticesInOrderThenOpensTheRoundsMail()
     {
-        Manager.NotifyStack.Enqueue("a");
-        Manager.NotifyStack.Enqueue("Sb");
+        Manager.NotifyQueue.Enqueue("a");
+        Manager.NotifyQueue.Enqueue("Sb");
         Player.Round = 5;
 
         Controller.CheckEvent();
@@ -355,10 +355,10 @@ public class GameTests
         Assert.Equal((10000 - 9000 - 360, 0), (Player.Money, Player.Loan));
 
         (Player.Money, Player.Loan, Player.ReturnTime) = (0, 9000, 1);
-        Manager.NotifyStack.Enqueue("pending");
+        Manager.NotifyQueue.Enqueue("pending");
         Controller.Sleep();
         Assert.True(Open(Controller.GameOverDialog));
-        Assert.Empty(Manager.NotifyStack);
+        Assert.Empty(Manager.NotifyQueue);
         Assert.NotEqual("pending", IntentManager.GetString("Notification"));
     }
 
@@ -373,7 +373,7 @@ public class GameTests
         Controller.Visit();
         Assert.True(Player.步入财富 && Player.失去理智 && Player.宅男之敌);
         Assert.Equal(30, Player.AchieveCredit);
-        Assert.Single(Manager.NotifyStack, "S" + Config.GameEvent.宅男之敌);
+        Assert.Single(Manager.NotifyQueue, "S" + Config.GameEvent.宅男之敌);
 
         Controller.UpdateView();
         SceneManager.LoadScene(0);
@@ -382,7 +382,7 @@ public class GameTests
         (streamer.Value, streamer.Holding) = (20000, 70);
         (Player.Money, Player.Round) = (1000200, 99);
         Controller.Visit();
-        Assert.Equal(2, Manager.NotifyStack.Count(n => n == "S" + Config.GameEvent.宅男之敌));
+        Assert.Equal(2, Manager.NotifyQueue.Count(n => n == "S" + Config.GameEvent.宅男之敌));
         Assert.Equal(30, Player.AchieveCredit);
         Assert.False(Player.百万富翁);
         Assert.Equal(Player.Money, Player.HighestRecord);
