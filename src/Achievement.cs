@@ -83,12 +83,12 @@ public class AchievementItem: MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The numbers are written out because Unity serializes _type by value; renumbering changes
+    /// which achievement each existing entry shows.
+    /// </summary>
     public enum AchivementType
     {
-        /// <summary>
-        /// The numbers are written out because Unity serializes _type by value; renumbering changes
-        /// which achievement each existing entry shows.
-        /// </summary>
         步入财富 = 0,
         百万富翁 = 1,
         千万富翁 = 2,
